@@ -1,0 +1,138 @@
+using System.Diagnostics;
+using System.Linq;
+using Microsoft.Extensions.AI;
+using Westwind.AI.Configuration;
+using ChatMessage = Microsoft.Extensions.AI.ChatMessage;
+using AiChatRole = Microsoft.Extensions.AI.ChatRole;
+
+namespace Westwind.AI.Chat.Transport;
+
+/// <summary>
+/// Sends chats through IChatClient and keeps its own history across calls on this instance.
+/// </summary>
+internal class MicrosoftAiChatTransport : IWestwindAiChatTransport
+{
+	private readonly IChatClient _chatClient;
+	/// <summary>
+	/// Grows without bound; each successful call adds both sent and returned messages.
+	/// </summary>
+	private readonly List<ChatMessage> _chatHistory = new();
+
+	public IOpenAiConnection Connection { get; }
+
+	public MicrosoftAiChatTransport(
+		IOpenAiConnection connection,
+		IChatClient? chatClient = null)
+	{
+		Connection = connection ?? throw new ArgumentNullException(nameof(connection));
+		_chatClient = chatClient ?? OpenAiConnectionToChatClientFactory.Create(connection);
+	}
+
+	public Task<ChatTransportResponse> CompleteAsync(
+		string prompt,
+		string? systemPrompt = null,
+		bool includeHistory = false,
+		CancellationToken cancellationToken = default)
+	{
+		var messages = new List<ChatMessage>();
+
+		if (!string.IsNullOrEmpty(systemPrompt))
+			messages.Add(new ChatMessage(AiChatRole.System, systemPrompt));
+
+		messages.Add(new ChatMessage(AiChatRole.User, prompt));
+
+		return ExecuteAsync(messages, includeHistory, cancellationToken);
+	}
+
+	public Task<ChatTransportResponse> CompleteAsync(
+		IEnumerable<OpenAiChatMessage> messages,
+		bool includeHistory = false,
+		CancellationToken cancellationToken = default)
+	{
+		if (messages == null)
+			return Task.FromResult(new ChatTransportResponse { ErrorMessage = "No messages provided for chat request." });
+
+		var mapped = messages.Select(ChatMessageMapper.ToMicrosoftAiMessage).ToList();
+		return ExecuteAsync(mapped, includeHistory, cancellationToken);
+	}
+
+	private async Task<ChatTransportResponse> ExecuteAsync(
+		List<ChatMessage> incomingMessages,
+		bool includeHistory,
+		CancellationToken cancellationToken)
+	{
+		// An empty list is reported as an error response instead of being sent.
+		if (incomingMessages == null || incomingMessages.Count == 0)
+			return new ChatTransportResponse { ErrorMessage = "No messages provided for chat request." };
+
+		var sw = Stopwatch.StartNew();
+
+		try
+		{
+			var sendMessages = BuildSendList(incomingMessages, includeHistory);
+			var options = new ChatOptions { ModelId = Connection.ModelId };
+			// Exceptions, including cancellation, are turned into an error response, never
+			// rethrown.
+			var completion = await _chatClient.GetResponseAsync(sendMessages, options, cancellationToken).ConfigureAwait(false);
+			sw.Stop();
+
+			var responseText = completion?.Text;
+
+			// Assistant replies are appended so the next includeHistory call carries the full
+			// conversation.
+			if (completion?.Messages != null)
+			{
+				foreach (var message in completion.Messages)
+					_chatHistory.Add(message);
+			}
+
+			return new ChatTransportResponse
+			{
+				Text = responseText,
+				TimeTaken = sw.Elapsed,
+				NativeResponse = completion
+			};
+		}
+		catch (Exception ex)
+		{
+			sw.Stop();
+			return new ChatTransportResponse
+			{
+				ErrorMessage = ex.Message,
+				TimeTaken = sw.Elapsed
+			};
+		}
+	}
+
+	/// <summary>
+	/// Incoming messages are added to history here, before the request runs, so they stay in
+	/// history even if the call fails.
+	/// </summary>
+	private List<ChatMessage> BuildSendList(List<ChatMessage> incoming, bool includeHistory)
+	{
+		var result = new List<ChatMessage>();
+
+		if (includeHistory)
+			result.AddRange(_chatHistory);
+
+		foreach (var msg in incoming)
+		{
+			// Skip messages with the same role and text that are already in the send list
+			var msgText = GetText(msg);
+			// Compares only role and text, so a repeated question identical to an earlier one in
+			// history is not sent again, and image-only messages with equal roles count as
+			// duplicates.
+			var already = result.Any(existing => existing.Role == msg.Role && GetText(existing) == msgText);
+			if (!already)
+			{
+				result.Add(msg);
+				_chatHistory.Add(msg);
+			}
+		}
+
+		return result;
+	}
+
+	private static string GetText(ChatMessage msg) =>
+		string.Concat(msg.Contents.OfType<TextContent>().Select(c => c.Text));
+}

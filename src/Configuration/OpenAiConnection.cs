@@ -29,3 +29,30 @@ public enum AiOperationModes
     Completions,
     ImageGeneration
 }
+
+/// <summary>
+/// What the chat clients and transports read of a connection: where to send, which model, and how
+/// the key is sent.
+/// </summary>
+public interface IOpenAiConnection
+{
+	string? Name { get; }
+
+	string? ApiKey { get; }
+
+	string? ModelId { get; }
+
+	string? Endpoint { get; }
+
+	AiProviderModes ProviderMode { get; }
+
+	AiOperationModes OperationMode { get; }
+
+	/// <summary>
+	/// Only Authorization with the Bearer scheme is eligible for the Microsoft transport; an empty
+	/// scheme sends the bare key.
+	/// </summary>
+	string? ApiKeyHeaderName { get; }
+
+	string? ApiKeyHeaderScheme { get; }
+}

@@ -31,7 +31,7 @@ internal static class OpenAiConnectionToChatClientFactory
 		return chatClient.AsIChatClient();
 	}
 
-	private static Uri BuildBaseUri(IOpenAiConnection connection)
+	internal static Uri BuildBaseUri(IOpenAiConnection connection)
 	{
 		// Environment variable tokens may be used in endpoint values.
 		var endpoint = Environment.ExpandEnvironmentVariables(connection.Endpoint ?? string.Empty).Trim();

@@ -117,11 +117,9 @@ internal class MicrosoftAiChatTransport : IWestwindAiChatTransport
 
 		foreach (var msg in incoming)
 		{
-			// Skip messages with the same role and text that are already in the send list
+			// Skip messages with the same role, text and images that are already in the send list
 			var msgText = GetText(msg);
-			// Compares only role and text, so a repeated question identical to an earlier one in
-			// history is not sent again, and image-only messages with equal roles count as
-			// duplicates.
+			// A repeated question identical to an earlier one in history is not sent again.
 			var already = result.Any(existing => existing.Role == msg.Role && GetText(existing) == msgText);
 			if (!already)
 			{
@@ -133,6 +131,15 @@ internal class MicrosoftAiChatTransport : IWestwindAiChatTransport
 		return result;
 	}
 
+	/// <summary>
+	/// Text and image URIs together, so messages with other images don't compare equal.
+	/// </summary>
 	private static string GetText(ChatMessage msg) =>
-		string.Concat(msg.Contents.OfType<TextContent>().Select(c => c.Text));
+		string.Concat(msg.Contents.Select(c => c switch
+		{
+			TextContent text => text.Text,
+			UriContent uri => uri.Uri.ToString(),
+			DataContent data => data.Uri,
+			_ => null
+		}));
 }

@@ -24,14 +24,14 @@ internal class OpenAiHttpFallbackTransport : IWestwindAiChatTransport
 		bool includeHistory = false,
 		CancellationToken cancellationToken = default)
 	{
-		// The cancellation token is not passed on, and TimeTaken is never set on this path, so it
-		// stays zero.
+		// The cancellation token is not passed on.
 		var result = await _httpClient.GetChatAiResponse(prompt, systemPrompt, includeHistory).ConfigureAwait(false);
 		return new ChatTransportResponse
 		{
 			Text = result,
 			ErrorMessage = result == null ? _httpClient.ErrorMessage : null,
-			NativeResponse = _httpClient.LastChatResponse
+			NativeResponse = _httpClient.LastChatResponse,
+			TimeTaken = _httpClient.TimeTaken
 		};
 	}
 
@@ -45,7 +45,8 @@ internal class OpenAiHttpFallbackTransport : IWestwindAiChatTransport
 		{
 			Text = result,
 			ErrorMessage = result == null ? _httpClient.ErrorMessage : null,
-			NativeResponse = _httpClient.LastChatResponse
+			NativeResponse = _httpClient.LastChatResponse,
+			TimeTaken = _httpClient.TimeTaken
 		};
 	}
 }

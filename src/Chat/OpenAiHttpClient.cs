@@ -54,8 +54,9 @@ public class OpenAiHttpClient
 	public async Task<string?> GetChatAiResponse(IEnumerable<OpenAiChatMessage> messages, bool includeHistory = false)
 	{
 		ErrorMessage = null;
-		var sendMessages = includeHistory ? _chatHistory.Concat(messages).ToList() : messages.ToList();
-		_chatHistory.AddRange(messages);
+		var incoming = messages.ToList();
+		var sendMessages = includeHistory ? _chatHistory.Concat(incoming).ToList() : incoming;
+		_chatHistory.AddRange(incoming);
 
 		var sw = Stopwatch.StartNew();
 		try

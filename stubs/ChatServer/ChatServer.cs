@@ -30,16 +30,17 @@ public static class ChatServerApp
 			var images = parts.Where(p => (string?) p?["type"] == "image_url").Select(p => (string) p!["image_url"]!["url"]!)
 				.Select(url => url.StartsWith("data:") ? $"data {Convert.FromBase64String(url[(url.IndexOf(',') + 1)..]).Length} bytes" : url);
 			var reply = $"roles: {string.Join(",", messages.Select(m => (string?) m?["role"]))}; text: {text}; images: {string.Join(", ", images)}";
+			// About four characters a token, as a rough count.
+			var promptTokens = body!.ToJsonString().Length / 4;
 
 			return Results.Json(new
 			{
 				id = "chatcmpl-" + Guid.NewGuid().ToString("N"),
 				@object = "chat.completion",
 				created = DateTimeOffset.UtcNow.ToUnixTimeSeconds(),
-				model = (string?) body!["model"],
+				model = (string?) body["model"],
 				choices = new[] { new { index = 0, message = new { role = "assistant", content = reply }, finish_reason = "stop" } },
-				// About four characters a token, as a rough count.
-				usage = new { prompt_tokens = body.ToJsonString().Length / 4, completion_tokens = reply.Length / 4, total_tokens = (body.ToJsonString().Length + reply.Length) / 4 }
+				usage = new { prompt_tokens = promptTokens, completion_tokens = reply.Length / 4, total_tokens = promptTokens + reply.Length / 4 }
 			});
 		}
 

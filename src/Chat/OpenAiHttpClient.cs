@@ -102,7 +102,8 @@ public class OpenAiHttpClient
 	{
 		try
 		{
-			return JsonDocument.Parse(json).RootElement.GetProperty("error").GetProperty("message").GetString();
+			using var document = JsonDocument.Parse(json);
+			return document.RootElement.GetProperty("error").GetProperty("message").GetString();
 		}
 		catch (Exception)
 		{

@@ -92,9 +92,11 @@ public class ChatJobTests(ChatServerFixture server) : IClassFixture<ChatServerFi
 		await client.Complete("First", includeHistory: true);
 		var second = await client.Complete("Second", "Be brief.", includeHistory: true);
 		var alone = await client.Complete("Third");
+		var repeated = await client.Complete("First", includeHistory: true);
 
 		Assert.Equal("roles: user,assistant,system,user; text: Second; images: ", second);
 		Assert.Equal("roles: user; text: Third; images: ", alone);
+		Assert.EndsWith("assistant,user; text: First; images: ", repeated);
 	}
 
 	[Fact]

@@ -119,8 +119,9 @@ internal class MicrosoftAiChatTransport : IWestwindAiChatTransport
 		{
 			// Skip messages with the same role, text and images that are already in the send list
 			var msgText = GetText(msg);
-			// A repeated question identical to an earlier one in history is not sent again.
-			var already = result.Any(existing => existing.Role == msg.Role && GetText(existing) == msgText);
+			// The last message is the current question and is always sent, even when it repeats
+			// an earlier one in history.
+			var already = !ReferenceEquals(msg, incoming[^1]) && result.Any(existing => existing.Role == msg.Role && GetText(existing) == msgText);
 			if (!already)
 			{
 				result.Add(msg);

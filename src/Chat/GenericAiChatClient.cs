@@ -14,7 +14,7 @@ public class GenericAiChatClient : AiBase
 	{
 	}
 
-	public GenericAiChatClient(Configuration.IOpenAiConnection connection) : base(connection)
+	public GenericAiChatClient(IOpenAiConnection connection) : base(connection)
 	{
 	}
 

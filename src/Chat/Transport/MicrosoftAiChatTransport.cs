@@ -3,7 +3,6 @@ using System.Linq;
 using Microsoft.Extensions.AI;
 using Westwind.AI.Configuration;
 using ChatMessage = Microsoft.Extensions.AI.ChatMessage;
-using AiChatRole = Microsoft.Extensions.AI.ChatRole;
 
 namespace Westwind.AI.Chat.Transport;
 
@@ -37,9 +36,9 @@ internal class MicrosoftAiChatTransport : IWestwindAiChatTransport
 		var messages = new List<ChatMessage>();
 
 		if (!string.IsNullOrEmpty(systemPrompt))
-			messages.Add(new ChatMessage(AiChatRole.System, systemPrompt));
+			messages.Add(new ChatMessage(ChatRole.System, systemPrompt));
 
-		messages.Add(new ChatMessage(AiChatRole.User, prompt));
+		messages.Add(new ChatMessage(ChatRole.User, prompt));
 
 		return ExecuteAsync(messages, includeHistory, cancellationToken);
 	}

@@ -117,10 +117,10 @@ internal class MicrosoftAiChatTransport : IWestwindAiChatTransport
 		foreach (var msg in incoming)
 		{
 			// Skip messages with the same role, text and images that are already in the send list
-			var msgText = GetText(msg);
+			var msgKey = GetContentKey(msg);
 			// The last message is the current question and is always sent, even when it repeats
 			// an earlier one in history.
-			var already = !ReferenceEquals(msg, incoming[^1]) && result.Any(existing => existing.Role == msg.Role && GetText(existing) == msgText);
+			var already = !ReferenceEquals(msg, incoming[^1]) && result.Any(existing => existing.Role == msg.Role && GetContentKey(existing) == msgKey);
 			if (!already)
 			{
 				result.Add(msg);
@@ -134,7 +134,7 @@ internal class MicrosoftAiChatTransport : IWestwindAiChatTransport
 	/// <summary>
 	/// Text and image URIs together, so messages with other images don't compare equal.
 	/// </summary>
-	private static string GetText(ChatMessage msg) =>
+	private static string GetContentKey(ChatMessage msg) =>
 		string.Concat(msg.Contents.Select(c => c switch
 		{
 			TextContent text => text.Text,
